@@ -186,12 +186,34 @@ namespace nfse_tecnos
         public decimal ValorServicos;
         public decimal ValorDeducoes;
         public bool ValorDeducoesSpecified;
+        public decimal ValorPis;
+        public bool ValorPisSpecified;
+        public decimal ValorCofins;
+        public bool ValorCofinsSpecified;
+        public decimal ValorInss;
+        public bool ValorInssSpecified;
+        public decimal ValorIr;
+        public bool ValorIrSpecified;
+        public decimal ValorCsll;
+        public bool ValorCsllSpecified;
+        public decimal OutrasRetencoes;
+        public bool OutrasRetencoesSpecified;
+        public decimal ValorIss;
+        public bool ValorIssSpecified;
+        public decimal Aliquota;
+        public bool AliquotaSpecified;
+        public decimal DescontoIncondicionado;
+        public bool DescontoIncondicionadoSpecified;
+        public decimal DescontoCondicionado;
+        public bool DescontoCondicionadoSpecified;
     }
 
     public class tcDadosServico
     {
         public tcValoresDeclaracaoServico Valores;
         public int IssRetido;
+        public int ResponsavelRetencao;
+        public bool ResponsavelRetencaoSpecified;
         public string ItemListaServico;
         public int CodigoCnae;
         public bool CodigoCnaeSpecified;

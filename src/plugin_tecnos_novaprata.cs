@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Net;
+using System.Security;
 using System.Xml;
 using nfsecomum;
 using nfsetipos;
@@ -117,16 +118,16 @@ namespace plugins
                     {
                         qqq = qqq + "<MensagemRetorno><Codigo>" + node.ChildNodes.Item(0).InnerText +
                             "</Codigo><Mensagem>" + node.ChildNodes.Item(1).InnerText +
-                            "</Mensagem><Correcao>" + node.ChildNodes.Item(2).InnerText + "</Correcao></MensagemRetorno>";
+                            "</Mensagem><Correcao>" + (node.ChildNodes.Item(2) != null ? node.ChildNodes.Item(2).InnerText : "") + "</Correcao></MensagemRetorno>";
 
                     }
                     resposta = "<EnviarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>" +
                         qqq + "</ListaMensagemRetorno></EnviarLoteRpsResposta>";
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                Log.WriteLine("Nota com erro 2: catch");
+                Log.WriteLine("Nota com erro 2: catch " + ex);
                 resposta = "<EnviarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>" +
                     "<MensagemRetorno><Codigo>E99</Codigo><Mensagem>Erro de exceção no plugin_tecno_estrela</Mensagem>" +
                     "<Correcao>Verficiar Log do integrador para identificar erro.</Correcao></MensagemRetorno>" +
@@ -214,15 +215,15 @@ namespace plugins
                     {
                         qqq = qqq + "<MensagemRetorno><Codigo>" + node.ChildNodes.Item(0).InnerText +
                             "</Codigo><Mensagem>" + node.ChildNodes.Item(1).InnerText +
-                            "</Mensagem><Correcao>" + node.ChildNodes.Item(2).InnerText + "</Correcao></MensagemRetorno>";
+                            "</Mensagem><Correcao>" + (node.ChildNodes.Item(2) != null ? node.ChildNodes.Item(2).InnerText : "") + "</Correcao></MensagemRetorno>";
                     }
                     resposta = "<ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>3</Situacao><ListaMensagemRetorno>" +
                         qqq + "</ListaMensagemRetorno></ConsultarLoteRpsResposta>";
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                Log.WriteLine("Nota com erro 2: catch");
+                Log.WriteLine("Nota com erro 2: catch " + ex);
                 resposta = "<ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>1</Situacao><ListaMensagemRetorno>" +
                     "<MensagemRetorno><Codigo>E99</Codigo><Mensagem>Erro de exceção no plugin_tecno_estrela</Mensagem>" +
                     "<Correcao>Verficiar Log do integrador para identificar erro.</Correcao></MensagemRetorno>" +
@@ -307,16 +308,16 @@ namespace plugins
                     {
                         qqq = qqq + "<MensagemRetorno><Codigo>" + node.ChildNodes.Item(0).InnerText +
                             "</Codigo><Mensagem>" + node.ChildNodes.Item(1).InnerText +
-                            "</Mensagem><Correcao>" + node.ChildNodes.Item(2).InnerText + "</Correcao></MensagemRetorno>";
+                            "</Mensagem><Correcao>" + (node.ChildNodes.Item(2) != null ? node.ChildNodes.Item(2).InnerText : "") + "</Correcao></MensagemRetorno>";
                     }
                     resposta = "<ConsultarNfseRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>" +
                         qqq + "</ListaMensagemRetorno></ConsultarNfseRpsResposta>";
 
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                Log.WriteLine("Nota com erro 2: catch");
+                Log.WriteLine("Nota com erro 2: catch " + ex);
                 resposta = "<ConsultarNfseRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>" +
                     "<MensagemRetorno><Codigo>E99</Codigo><Mensagem>Erro de exceção no plugin_tecno_estrela</Mensagem>" +
                     "<Correcao>Verficiar Log do integrador para identificar erro.</Correcao></MensagemRetorno>" +
@@ -397,15 +398,15 @@ namespace plugins
                     {
                         qqq = qqq + "<MensagemRetorno><Codigo>" + node.ChildNodes.Item(0).InnerText +
                             "</Codigo><Mensagem>" + node.ChildNodes.Item(1).InnerText +
-                            "</Mensagem><Correcao>" + node.ChildNodes.Item(2).InnerText + "</Correcao></MensagemRetorno>";
+                            "</Mensagem><Correcao>" + (node.ChildNodes.Item(2) != null ? node.ChildNodes.Item(2).InnerText : "") + "</Correcao></MensagemRetorno>";
                     }
                     resposta = "<ConsultarNfseFaixaResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>" +
                         qqq + "</ListaMensagemRetorno></ConsultarNfseFaixaResposta>";
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                Log.WriteLine("Nota com erro 2: catch");
+                Log.WriteLine("Nota com erro 2: catch " + ex);
                 resposta = "<ConsultarNfseFaixaResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>" +
                     "<MensagemRetorno><Codigo>E99</Codigo><Mensagem>Erro de exceção no plugin_tecno_estrela</Mensagem>" +
                     "<Correcao>Verficiar Log do integrador para identificar erro.</Correcao></MensagemRetorno>" +
@@ -553,7 +554,7 @@ namespace plugins
                 "          </Rps>\r";
 
 
-            if (!infDeclaracaoPrestacaoServico.Competencia.Equals(""))
+            if (!infDeclaracaoPrestacaoServico.Competencia.Equals(DateTime.MinValue))
                 strRetorno = strRetorno + "          <Competencia>" + infDeclaracaoPrestacaoServico.Competencia.ToString("yyyy-MM-ddTHH:mm:ss") + "</Competencia>\r";
             else
                 strRetorno = strRetorno + "          <Competencia>" + infDeclaracaoPrestacaoServico.Rps.DataEmissao.ToString("yyyy-MM-ddTHH:mm:ss") + "</Competencia>\r";
@@ -587,7 +588,7 @@ namespace plugins
             strRetorno = strRetorno +
                 "              <ItemListaServico>" + servico.ItemListaServico + "</ItemListaServico>\r" +
                 "              <CodigoTributacaoMunicipio>" + servico.CodigoTributacaoMunicipio + "</CodigoTributacaoMunicipio>\r" +
-                "              <Discriminacao>" + servico.Discriminacao + "</Discriminacao>\r" +
+                "              <Discriminacao>" + SecurityElement.Escape(servico.Discriminacao) + "</Discriminacao>\r" +
                 "              <CodigoMunicipio>" + servico.CodigoMunicipio + "</CodigoMunicipio>\r";
             if (servico.CodigoPais != null)
                 strRetorno = strRetorno + "              <CodigoPais>" + servico.CodigoPais + "</CodigoPais>\r";
@@ -603,7 +604,7 @@ namespace plugins
                 "            <CpfCnpj>\r" +
                 "              <Cnpj>" + orig.ComplementoLote.DadosPrestador.IdentificacaoPrestador.CpfCnpj.Item + "</Cnpj>\r" +
                 "            </CpfCnpj>\r" +
-                "            <RazaoSocial>" + orig.ComplementoLote.DadosPrestador.RazaoSocial + "</RazaoSocial>\r" +
+                "            <RazaoSocial>" + SecurityElement.Escape(orig.ComplementoLote.DadosPrestador.RazaoSocial) + "</RazaoSocial>\r" +
                 "            <InscricaoMunicipal>" + orig.ComplementoLote.DadosPrestador.IdentificacaoPrestador.InscricaoMunicipal + "</InscricaoMunicipal>\r" +
                 "          </Prestador>\r";
 
@@ -643,13 +644,13 @@ namespace plugins
             strRetorno = strRetorno +
             "              </CpfCnpj>\r" +
             "            </IdentificacaoTomador>\r" +
-            "            <RazaoSocial>" + tomador.RazaoSocial + "</RazaoSocial>\r" +
+            "            <RazaoSocial>" + SecurityElement.Escape(tomador.RazaoSocial) + "</RazaoSocial>\r" +
             "            <Endereco>\r" +
-            "              <Endereco>" + ltl + "</Endereco>\r" +
-            "              <Numero>" + ltln + "</Numero>\r" +
-            "              <Complemento>" + ltln_N + "</Complemento>\r" +
-            "              <Bairro>" + lltl_B + "</Bairro>\r" +
-            "              <CodigoMunicipio>" + tomador.Endereco.CodigoMunicipio.ToString() + "</CodigoMunicipio>\r" +
+            "              <Endereco>" + SecurityElement.Escape(ltl) + "</Endereco>\r" +
+            "              <Numero>" + SecurityElement.Escape(ltln) + "</Numero>\r" +
+            "              <Complemento>" + SecurityElement.Escape(ltln_N) + "</Complemento>\r" +
+            "              <Bairro>" + SecurityElement.Escape(lltl_B) + "</Bairro>\r" +
+            "              <CodigoMunicipio>" + (tomador.Endereco != null ? tomador.Endereco.CodigoMunicipio.ToString() : "") + "</CodigoMunicipio>\r" +
             "              <Uf>" + lltl_UF + "</Uf>\r";
 
             string ltl_T = "";
@@ -661,7 +662,7 @@ namespace plugins
                 ltl_E = tomador.Contato.Email;
             }
 
-            if (tomador.Endereco.CodigoPais != (int)0)
+            if (tomador.Endereco != null && tomador.Endereco.CodigoPais != (int)0)
             {
                 strRetorno = strRetorno +
                     "              <CodigoPais>" + tomador.Endereco.CodigoPais.ToString() + "</CodigoPais>\r";
@@ -676,7 +677,7 @@ namespace plugins
               "            </Endereco>\r" +
               "            <Contato>\r" +
               "              <Telefone>" + ltl_T + "</Telefone>\r" +
-              "              <Email>" + ltl_E + "</Email>\r" +
+              "              <Email>" + SecurityElement.Escape(ltl_E) + "</Email>\r" +
               "            </Contato>\r" +
               "          </Tomador>\r";
 
@@ -954,30 +955,30 @@ namespace plugins
                     valoresDest.ValorServicos = valoresOrig.ValorServicos;
                     valoresDest.ValorDeducoesSpecified = valoresOrig.ValorDeducoesSpecified;
                     valoresDest.ValorDeducoes = valoresOrig.ValorDeducoes;
-                    valoresDest.ValorPisSpecified = valoresDest.ValorPisSpecified;
-                    valoresDest.ValorPis = valoresDest.ValorPis;
-                    valoresDest.ValorCofinsSpecified = valoresDest.ValorCofinsSpecified;
-                    valoresDest.ValorCofins = valoresDest.ValorCofins;
-                    valoresDest.ValorInssSpecified = valoresDest.ValorInssSpecified;
-                    valoresDest.ValorInss = valoresDest.ValorInss;
-                    valoresDest.ValorIrSpecified = valoresDest.ValorIrSpecified;
-                    valoresDest.ValorIr = valoresDest.ValorIr;
-                    valoresDest.ValorCsllSpecified = valoresDest.ValorCsllSpecified;
-                    valoresDest.ValorCsll = valoresDest.ValorCsll;
-                    valoresDest.OutrasRetencoesSpecified = valoresDest.OutrasRetencoesSpecified;
-                    valoresDest.OutrasRetencoes = valoresDest.OutrasRetencoes;
-                    valoresDest.ValorIssSpecified = valoresDest.ValorIssSpecified;
-                    valoresDest.ValorIss = valoresDest.ValorIss;
-                    valoresDest.AliquotaSpecified = valoresDest.AliquotaSpecified;
-                    valoresDest.Aliquota = valoresDest.Aliquota;
-                    valoresDest.DescontoIncondicionadoSpecified = valoresDest.DescontoIncondicionadoSpecified;
-                    valoresDest.DescontoIncondicionado = valoresDest.DescontoIncondicionado;
-                    valoresDest.DescontoCondicionadoSpecified = valoresDest.DescontoCondicionadoSpecified;
-                    valoresDest.DescontoCondicionado = valoresDest.DescontoCondicionado;
+                    valoresDest.ValorPisSpecified = valoresOrig.ValorPisSpecified;
+                    valoresDest.ValorPis = valoresOrig.ValorPis;
+                    valoresDest.ValorCofinsSpecified = valoresOrig.ValorCofinsSpecified;
+                    valoresDest.ValorCofins = valoresOrig.ValorCofins;
+                    valoresDest.ValorInssSpecified = valoresOrig.ValorInssSpecified;
+                    valoresDest.ValorInss = valoresOrig.ValorInss;
+                    valoresDest.ValorIrSpecified = valoresOrig.ValorIrSpecified;
+                    valoresDest.ValorIr = valoresOrig.ValorIr;
+                    valoresDest.ValorCsllSpecified = valoresOrig.ValorCsllSpecified;
+                    valoresDest.ValorCsll = valoresOrig.ValorCsll;
+                    valoresDest.OutrasRetencoesSpecified = valoresOrig.OutrasRetencoesSpecified;
+                    valoresDest.OutrasRetencoes = valoresOrig.OutrasRetencoes;
+                    valoresDest.ValorIssSpecified = valoresOrig.ValorIssSpecified;
+                    valoresDest.ValorIss = valoresOrig.ValorIss;
+                    valoresDest.AliquotaSpecified = valoresOrig.AliquotaSpecified;
+                    valoresDest.Aliquota = valoresOrig.Aliquota;
+                    valoresDest.DescontoIncondicionadoSpecified = valoresOrig.DescontoIncondicionadoSpecified;
+                    valoresDest.DescontoIncondicionado = valoresOrig.DescontoIncondicionado;
+                    valoresDest.DescontoCondicionadoSpecified = valoresOrig.DescontoCondicionadoSpecified;
+                    valoresDest.DescontoCondicionado = valoresOrig.DescontoCondicionado;
                 }
                 servicoDest.IssRetido = servicoOrig.IssRetido;
-                servicoDest.ResponsavelRetencaoSpecified = servicoDest.ResponsavelRetencaoSpecified;
-                servicoDest.ResponsavelRetencao = servicoDest.ResponsavelRetencao;
+                servicoDest.ResponsavelRetencaoSpecified = servicoOrig.ResponsavelRetencaoSpecified;
+                servicoDest.ResponsavelRetencao = servicoOrig.ResponsavelRetencao;
                 servicoDest.ItemListaServico = servicoOrig.ItemListaServico;
                 servicoDest.CodigoCnaeSpecified = servicoOrig.CodigoCnaeSpecified;
                 servicoDest.CodigoCnae = servicoOrig.CodigoCnae;

@@ -45,10 +45,13 @@ namespace tests
             return doc.GetElementsByTagName(nome, "*");
         }
 
-        private string EnviaLote(string numeroRps)
+        private string EnviaLote(string numeroRps, Action<tcInfDeclaracaoPrestacaoServico> altera = null)
         {
             BeltaroEnviarLoteRpsEnvio lote = Envio<BeltaroEnviarLoteRpsEnvio>("EnviarLoteRps");
-            lote.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero = numeroRps;
+            tcInfDeclaracaoPrestacaoServico inf = lote.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico;
+            inf.Rps.IdentificacaoRps.Numero = numeroRps;
+            if (altera != null)
+                altera(inf);
             string resposta = "";
             plugin.BeltaroEnviarLoteRps(lote, URL, certificado, ref resposta);
             return resposta;
@@ -69,6 +72,15 @@ namespace tests
             consulta.ConsultarNfseRpsEnvio.IdentificacaoRps.Numero = numeroRps;
             string resposta = "";
             plugin.BeltaroConsultarNfseRps(consulta, URL, certificado, ref resposta);
+            return resposta;
+        }
+
+        private string ConsultaNfse(string numeroNfse)
+        {
+            BeltaroConsultarNfseEnvio consulta = Envio<BeltaroConsultarNfseEnvio>("ConsultarNfse");
+            consulta.ConsultarNfseFaixaEnvio.Faixa.NumeroNfseInicial = numeroNfse;
+            string resposta = "";
+            plugin.BeltaroConsultarNfse(consulta, URL, certificado, ref resposta);
             return resposta;
         }
 
@@ -103,6 +115,10 @@ namespace tests
             string resposta = EnviaLote("101");
             Assert.Equal("1", Tags(resposta, "NumeroLote")[0].InnerText);
             Assert.Single(Tags(ConsultaLote(Tags(resposta, "Protocolo")[0].InnerText), "Signature"));
+
+            resposta = EnviaLote("102", inf => { inf.Servico.Discriminacao = "Peças & serviços <urgentes>"; inf.Tomador.Endereco = null; });
+            Assert.NotEmpty(Tags(resposta, "Protocolo"));
+            Assert.Equal("Peças & serviços <urgentes>", Tags(ConsultaRps("102"), "Discriminacao")[0].InnerText);
         }
 
         [Fact]
@@ -138,11 +154,7 @@ namespace tests
         {
             EnviaLote("401");
             XmlNode inf = Tags(ConsultaRps("401"), "InfNfse")[0];
-            BeltaroConsultarNfseEnvio consulta = Envio<BeltaroConsultarNfseEnvio>("ConsultarNfse");
-            consulta.ConsultarNfseFaixaEnvio.Faixa.NumeroNfseInicial = inf["Numero"].InnerText;
-            string resposta = "";
-            plugin.BeltaroConsultarNfse(consulta, URL, certificado, ref resposta);
-            Assert.Equal(inf["CodigoVerificacao"].InnerText, Tags(resposta, "CodigoVerificacao")[0].InnerText);
+            Assert.Equal(inf["CodigoVerificacao"].InnerText, Tags(ConsultaNfse(inf["Numero"].InnerText), "CodigoVerificacao")[0].InnerText);
         }
 
         [Fact]
@@ -163,7 +175,7 @@ namespace tests
         }
 
         [Fact]
-        public void Mensagens_do_servico_ao_enviar_rps_repetido_e_ao_consultar_protocolo_desconhecido()
+        public void Mensagens_do_servico_sem_correcao_ao_enviar_rps_repetido_e_ao_consultar_o_que_nao_existe()
         {
             EnviaLote("601");
             string resposta = EnviaLote("601");
@@ -173,6 +185,8 @@ namespace tests
             resposta = ConsultaLote("999999");
             Assert.Equal("3", Tags(resposta, "Situacao")[0].InnerText);
             Assert.Contains("999999", Tags(resposta, "MensagemRetorno")[0]["Mensagem"].InnerText);
+            Assert.Equal("E93", Tags(ConsultaRps("999999"), "Codigo")[0].InnerText);
+            Assert.Equal("E94", Tags(ConsultaNfse("999999"), "Codigo")[0].InnerText);
         }
 
         [Fact]

@@ -130,7 +130,7 @@ namespace tecnos
         private static string Mensagem(string raiz, string codigo, string mensagem, string correcao)
         {
             return "<" + raiz + " xmlns=\"" + NS + "\"><ListaMensagemRetorno><MensagemRetorno><Codigo>" + codigo + "</Codigo><Mensagem>" +
-                SecurityElement.Escape(mensagem) + "</Mensagem><Correcao>" + correcao + "</Correcao></MensagemRetorno></ListaMensagemRetorno></" + raiz + ">";
+                SecurityElement.Escape(mensagem) + "</Mensagem>" + (correcao == null ? "" : "<Correcao>" + correcao + "</Correcao>") + "</MensagemRetorno></ListaMensagemRetorno></" + raiz + ">";
         }
 
         private static bool AssinaturasValidas(XmlDocument envio)
@@ -169,7 +169,7 @@ namespace tecnos
             {
                 string chave = cnpj + "/" + Texto(inf, "Numero") + "/" + Texto(inf, "Serie") + "/" + Texto(inf, "Tipo");
                 if (chaves.Contains(chave) || notas.Exists(n => n.Rps == chave))
-                    return Mensagem(RAIZ, "E10", "RPS " + Texto(inf, "Numero") + " já informado.", "Envie o RPS com outro número.");
+                    return Mensagem(RAIZ, "E10", "RPS " + Texto(inf, "Numero") + " já informado.", null);
                 chaves.Add(chave);
             }
             string protocolo = (++protocolos).ToString();
@@ -205,7 +205,7 @@ namespace tecnos
         {
             List<Nfse> achadas = notas.FindAll(n => n.Cnpj == Texto(envio, "Cnpj") && n.Protocolo == Texto(envio, "Protocolo"));
             if (achadas.Count == 0)
-                return Mensagem("ConsultarLoteRpsResposta", "E92", "Lote de protocolo " + Texto(envio, "Protocolo") + " não encontrado.", "Confira o protocolo.");
+                return Mensagem("ConsultarLoteRpsResposta", "E92", "Lote de protocolo " + Texto(envio, "Protocolo") + " não encontrado.", null);
             return "<ConsultarLoteRpsResposta xmlns=\"" + NS + "\"><Situacao>4</Situacao><ListaNfse>" + Lista(achadas) + "</ListaNfse></ConsultarLoteRpsResposta>";
         }
 
@@ -214,7 +214,7 @@ namespace tecnos
             string chave = Texto(envio, "Cnpj") + "/" + Texto(envio, "Numero") + "/" + Texto(envio, "Serie") + "/" + Texto(envio, "Tipo");
             List<Nfse> achadas = notas.FindAll(n => n.Rps == chave);
             if (achadas.Count == 0)
-                return Mensagem("ConsultarNfseRpsResposta", "E93", "RPS " + Texto(envio, "Numero") + " não encontrado.", "Confira o número, a série e o tipo do RPS.");
+                return Mensagem("ConsultarNfseRpsResposta", "E93", "RPS " + Texto(envio, "Numero") + " não encontrado.", null);
             return "<ConsultarNfseRpsResposta xmlns=\"" + NS + "\">" + Lista(achadas) + "</ConsultarNfseRpsResposta>";
         }
 
@@ -223,7 +223,7 @@ namespace tecnos
             long inicial = long.Parse(Texto(envio, "NumeroNfseInicial")), final = long.Parse(Texto(envio, "NumeroNfseFinal"));
             List<Nfse> achadas = notas.FindAll(n => n.Cnpj == Texto(envio, "Cnpj") && long.Parse(n.Numero) >= inicial && long.Parse(n.Numero) <= final);
             if (achadas.Count == 0)
-                return Mensagem("ConsultarNfseFaixaResposta", "E94", "Nenhuma NFS-e de " + inicial + " a " + final + ".", "Confira a faixa de números.");
+                return Mensagem("ConsultarNfseFaixaResposta", "E94", "Nenhuma NFS-e de " + inicial + " a " + final + ".", null);
             return "<ConsultarNfseFaixaResposta xmlns=\"" + NS + "\"><ListaNfse>" + Lista(achadas) + "</ListaNfse></ConsultarNfseFaixaResposta>";
         }
 
