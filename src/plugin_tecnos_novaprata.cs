@@ -78,13 +78,13 @@ namespace plugins
                 enviarProd.ClientCertificates.Add(certificado);
                 enviarHom.ClientCertificates.Add(certificado);
             }
-            string qqq = "";
+            string retorno = "";
             if (envio.Ambiente.Equals("p"))
-                qqq = enviarProd.mEnvioLoteRPSSincrono(xml, CABECALHO);
+                retorno = enviarProd.mEnvioLoteRPSSincrono(xml, CABECALHO);
             else
-                qqq = enviarHom.mEnvioLoteRPSSincrono(xml, CABECALHO);
+                retorno = enviarHom.mEnvioLoteRPSSincrono(xml, CABECALHO);
 
-            Log.WriteLine("RESPOSTA\r\n" + qqq);
+            Log.WriteLine("RESPOSTA\r\n" + retorno);
 
             XmlDocument respostaXML = new XmlDocument();
             XmlNodeList protocolo = null;
@@ -96,7 +96,7 @@ namespace plugins
             XmlNodeList Mensagem = null;
             try
             {
-                respostaXML.LoadXml(qqq);
+                respostaXML.LoadXml(retorno);
                 protocolo = respostaXML.GetElementsByTagName("Protocolo", "*");
                 numLote = respostaXML.GetElementsByTagName("NumeroLote", "*");
                 dataReceb = respostaXML.GetElementsByTagName("DataRecebimento", "*");
@@ -113,16 +113,16 @@ namespace plugins
                 }
                 else if (mensagemRetorno != null && mensagemRetorno.Count > 0)
                 {
-                    qqq = "";
+                    retorno = "";
                     foreach (XmlNode node in mensagemRetorno)
                     {
-                        qqq = qqq + "<MensagemRetorno><Codigo>" + node.ChildNodes.Item(0).InnerText +
+                        retorno = retorno + "<MensagemRetorno><Codigo>" + node.ChildNodes.Item(0).InnerText +
                             "</Codigo><Mensagem>" + node.ChildNodes.Item(1).InnerText +
                             "</Mensagem><Correcao>" + (node.ChildNodes.Item(2) != null ? node.ChildNodes.Item(2).InnerText : "") + "</Correcao></MensagemRetorno>";
 
                     }
                     resposta = "<EnviarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>" +
-                        qqq + "</ListaMensagemRetorno></EnviarLoteRpsResposta>";
+                        retorno + "</ListaMensagemRetorno></EnviarLoteRpsResposta>";
                 }
             }
             catch (Exception ex)
@@ -174,23 +174,23 @@ namespace plugins
             enviarProd.Url = url + ":9097/ConsultaLoteRPS.asmx";
             enviarHom.Url = url + ":9097/ConsultaLoteRPS.asmx";
 
-            string qqq = "";
+            string retorno = "";
             if (envio.Ambiente.Equals("p"))
-                qqq = enviarProd.mConsultaLoteRPS(xml, CABECALHO);
+                retorno = enviarProd.mConsultaLoteRPS(xml, CABECALHO);
             else
-                qqq = enviarHom.mConsultaLoteRPS(xml, CABECALHO);
+                retorno = enviarHom.mConsultaLoteRPS(xml, CABECALHO);
 
-            Log.WriteLine("RESPOSTA\r\n" + qqq);
+            Log.WriteLine("RESPOSTA\r\n" + retorno);
 
-            qqq = qqq.Replace("> <", "><").Replace(">  <", "><").Replace(">   <", "><").Replace(">    <", "><").Replace(">     <", "><").Replace(">      <", "><").Replace(">       <", "><")
+            retorno = retorno.Replace("> <", "><").Replace(">  <", "><").Replace(">   <", "><").Replace(">    <", "><").Replace(">     <", "><").Replace(">      <", "><").Replace(">       <", "><")
                 .Replace(">        <", "><").Replace(">         <", "><").Replace(">          <", "><").Replace(">           <", "><").Replace(">            <", "><").Replace(">             <", "><")
                 .Replace(">              <", "><").Replace(">               <", "><").Replace(">                <", "><").Replace(">                 <", "><").Replace(">                  <", "><").Replace(">                   <", "><")
                 .Replace(">                    <", "><").Replace(">                     <", "><");
 
-            qqq = qqq.Replace("T00:00:00</DataEmissao><Status>", "</DataEmissao><Status>").Replace("T00:00:00</Competencia>", "</Competencia>");
+            retorno = retorno.Replace("T00:00:00</DataEmissao><Status>", "</DataEmissao><Status>").Replace("T00:00:00</Competencia>", "</Competencia>");
 
-            qqq = qqq.Replace("<Situacao>1</Situacao>", "<Situacao>3</Situacao>");
-            Log.WriteLine("RESPOSTA\r\n" + qqq);
+            retorno = retorno.Replace("<Situacao>1</Situacao>", "<Situacao>3</Situacao>");
+            Log.WriteLine("RESPOSTA\r\n" + retorno);
 
 
             try
@@ -198,27 +198,27 @@ namespace plugins
                 XmlDocument respostaXML = new XmlDocument();
                 XmlNodeList numNota = null;
 
-                respostaXML.LoadXml(qqq);
+                respostaXML.LoadXml(retorno);
 
                 numNota = respostaXML.GetElementsByTagName("Numero", "*");
 
                 if (numNota != null && numNota.Count > 0)
                 {
                     resposta = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>4</Situacao><ListaNfse>" +
-                    FunGenericas.MontaCompNfse(qqq, envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item) + "</ListaNfse></ConsultarLoteRpsResposta>";
+                    FunGenericas.MontaCompNfse(retorno, envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item) + "</ListaNfse></ConsultarLoteRpsResposta>";
                 }
                 else
                 {
                     XmlNodeList mensagemRetorno = respostaXML.GetElementsByTagName("MensagemRetorno", "*");
-                    qqq = "";
+                    retorno = "";
                     foreach (XmlNode node in mensagemRetorno)
                     {
-                        qqq = qqq + "<MensagemRetorno><Codigo>" + node.ChildNodes.Item(0).InnerText +
+                        retorno = retorno + "<MensagemRetorno><Codigo>" + node.ChildNodes.Item(0).InnerText +
                             "</Codigo><Mensagem>" + node.ChildNodes.Item(1).InnerText +
                             "</Mensagem><Correcao>" + (node.ChildNodes.Item(2) != null ? node.ChildNodes.Item(2).InnerText : "") + "</Correcao></MensagemRetorno>";
                     }
                     resposta = "<ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>3</Situacao><ListaMensagemRetorno>" +
-                        qqq + "</ListaMensagemRetorno></ConsultarLoteRpsResposta>";
+                        retorno + "</ListaMensagemRetorno></ConsultarLoteRpsResposta>";
                 }
             }
             catch (Exception ex)
@@ -270,20 +270,20 @@ namespace plugins
                 enviarProd.ClientCertificates.Add(certificado);
                 enviarHom.ClientCertificates.Add(certificado);
             }
-            string qqq = "";
+            string retorno = "";
             if (envio.Ambiente.Equals("p"))
-                qqq = enviarProd.mConsultaNFSePorRPS(xml, CABECALHO);
+                retorno = enviarProd.mConsultaNFSePorRPS(xml, CABECALHO);
             else
-                qqq = enviarHom.mConsultaNFSePorRPS(xml, CABECALHO);
+                retorno = enviarHom.mConsultaNFSePorRPS(xml, CABECALHO);
 
-            qqq = qqq.Replace("> <", "><").Replace(">  <", "><").Replace(">   <", "><").Replace(">    <", "><").Replace(">     <", "><").Replace(">      <", "><").Replace(">       <", "><")
+            retorno = retorno.Replace("> <", "><").Replace(">  <", "><").Replace(">   <", "><").Replace(">    <", "><").Replace(">     <", "><").Replace(">      <", "><").Replace(">       <", "><")
                 .Replace(">        <", "><").Replace(">         <", "><").Replace(">          <", "><").Replace(">           <", "><").Replace(">            <", "><").Replace(">             <", "><")
                 .Replace(">              <", "><").Replace(">               <", "><").Replace(">                <", "><").Replace(">                 <", "><").Replace(">                  <", "><").Replace(">                   <", "><")
                 .Replace(">                    <", "><").Replace(">                     <", "><");
 
-            qqq = qqq.Replace("T00:00:00</DataEmissao><Status>", "</DataEmissao><Status>").Replace("T00:00:00</Competencia>", "</Competencia>");
+            retorno = retorno.Replace("T00:00:00</DataEmissao><Status>", "</DataEmissao><Status>").Replace("T00:00:00</Competencia>", "</Competencia>");
 
-            Log.WriteLine("RESPOSTA\r\n" + qqq);
+            Log.WriteLine("RESPOSTA\r\n" + retorno);
 
 
             try
@@ -291,27 +291,27 @@ namespace plugins
                 XmlDocument respostaXML = new XmlDocument();
                 XmlNodeList numNota = null;
 
-                respostaXML.LoadXml(qqq);
+                respostaXML.LoadXml(retorno);
 
                 numNota = respostaXML.GetElementsByTagName("Numero", "*");
 
                 if (numNota != null && numNota.Count > 0)
                 {
                     resposta = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><ConsultarNfseRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\">" +
-                        FunGenericas.MontaCompNfse(qqq, envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item) + "</ConsultarNfseRpsResposta>";
+                        FunGenericas.MontaCompNfse(retorno, envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item) + "</ConsultarNfseRpsResposta>";
                 }
                 else
                 {
                     XmlNodeList mensagemRetorno = respostaXML.GetElementsByTagName("MensagemRetorno", "*");
-                    qqq = "";
+                    retorno = "";
                     foreach (XmlNode node in mensagemRetorno)
                     {
-                        qqq = qqq + "<MensagemRetorno><Codigo>" + node.ChildNodes.Item(0).InnerText +
+                        retorno = retorno + "<MensagemRetorno><Codigo>" + node.ChildNodes.Item(0).InnerText +
                             "</Codigo><Mensagem>" + node.ChildNodes.Item(1).InnerText +
                             "</Mensagem><Correcao>" + (node.ChildNodes.Item(2) != null ? node.ChildNodes.Item(2).InnerText : "") + "</Correcao></MensagemRetorno>";
                     }
                     resposta = "<ConsultarNfseRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>" +
-                        qqq + "</ListaMensagemRetorno></ConsultarNfseRpsResposta>";
+                        retorno + "</ListaMensagemRetorno></ConsultarNfseRpsResposta>";
 
                 }
             }
@@ -360,20 +360,20 @@ namespace plugins
                 enviarProd.ClientCertificates.Add(certificado);
                 enviarHom.ClientCertificates.Add(certificado);
             }
-            string qqq = "";
+            string retorno = "";
             if (envio.Ambiente.Equals("p"))
-                qqq = enviarProd.mConsultaNFSePorFaixa(xml, CABECALHO);
+                retorno = enviarProd.mConsultaNFSePorFaixa(xml, CABECALHO);
             else
-                qqq = enviarHom.mConsultaNFSePorFaixa(xml, CABECALHO);
+                retorno = enviarHom.mConsultaNFSePorFaixa(xml, CABECALHO);
 
-            qqq = qqq.Replace("> <", "><").Replace(">  <", "><").Replace(">   <", "><").Replace(">    <", "><").Replace(">     <", "><").Replace(">      <", "><").Replace(">       <", "><")
+            retorno = retorno.Replace("> <", "><").Replace(">  <", "><").Replace(">   <", "><").Replace(">    <", "><").Replace(">     <", "><").Replace(">      <", "><").Replace(">       <", "><")
                 .Replace(">        <", "><").Replace(">         <", "><").Replace(">          <", "><").Replace(">           <", "><").Replace(">            <", "><").Replace(">             <", "><")
                 .Replace(">              <", "><").Replace(">               <", "><").Replace(">                <", "><").Replace(">                 <", "><").Replace(">                  <", "><").Replace(">                   <", "><")
                 .Replace(">                    <", "><").Replace(">                     <", "><");
 
-            qqq = qqq.Replace("T00:00:00</DataEmissao><Status>", "</DataEmissao><Status>").Replace("T00:00:00</Competencia>", "</Competencia>");
+            retorno = retorno.Replace("T00:00:00</DataEmissao><Status>", "</DataEmissao><Status>").Replace("T00:00:00</Competencia>", "</Competencia>");
 
-            Log.WriteLine("RESPOSTA\r\n" + qqq);
+            Log.WriteLine("RESPOSTA\r\n" + retorno);
 
 
             try
@@ -381,27 +381,27 @@ namespace plugins
                 XmlDocument respostaXML = new XmlDocument();
                 XmlNodeList numNota = null;
 
-                respostaXML.LoadXml(qqq);
+                respostaXML.LoadXml(retorno);
 
                 numNota = respostaXML.GetElementsByTagName("Numero", "*");
 
                 if (numNota != null && numNota.Count > 0)
                 {
                     resposta = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><ConsultarNfseFaixaResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\">" +
-                        FunGenericas.MontaCompNfse(qqq, envio.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.Item) + "</ConsultarNfseFaixaResposta>";
+                        FunGenericas.MontaCompNfse(retorno, envio.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.Item) + "</ConsultarNfseFaixaResposta>";
                 }
                 else
                 {
                     XmlNodeList mensagemRetorno = respostaXML.GetElementsByTagName("MensagemRetorno", "*");
-                    qqq = "";
+                    retorno = "";
                     foreach (XmlNode node in mensagemRetorno)
                     {
-                        qqq = qqq + "<MensagemRetorno><Codigo>" + node.ChildNodes.Item(0).InnerText +
+                        retorno = retorno + "<MensagemRetorno><Codigo>" + node.ChildNodes.Item(0).InnerText +
                             "</Codigo><Mensagem>" + node.ChildNodes.Item(1).InnerText +
                             "</Mensagem><Correcao>" + (node.ChildNodes.Item(2) != null ? node.ChildNodes.Item(2).InnerText : "") + "</Correcao></MensagemRetorno>";
                     }
                     resposta = "<ConsultarNfseFaixaResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>" +
-                        qqq + "</ListaMensagemRetorno></ConsultarNfseFaixaResposta>";
+                        retorno + "</ListaMensagemRetorno></ConsultarNfseFaixaResposta>";
                 }
             }
             catch (Exception ex)
@@ -459,21 +459,21 @@ namespace plugins
                 enviarProd.ClientCertificates.Add(certificado);
                 enviarHom.ClientCertificates.Add(certificado);
             }
-            string qqq = "";
+            string retorno = "";
             if (envio.Ambiente.Equals("p"))
-                qqq = enviarProd.mCancelamentoNFSe(xml, CABECALHO);
+                retorno = enviarProd.mCancelamentoNFSe(xml, CABECALHO);
             else
-                qqq = enviarHom.mCancelamentoNFSe(xml, CABECALHO);
+                retorno = enviarHom.mCancelamentoNFSe(xml, CABECALHO);
 
-            qqq = qqq.Replace("> <", "><").Replace(">  <", "><").Replace(">   <", "><").Replace(">    <", "><").Replace(">     <", "><").Replace(">      <", "><").Replace(">       <", "><")
+            retorno = retorno.Replace("> <", "><").Replace(">  <", "><").Replace(">   <", "><").Replace(">    <", "><").Replace(">     <", "><").Replace(">      <", "><").Replace(">       <", "><")
                 .Replace(">        <", "><").Replace(">         <", "><").Replace(">          <", "><").Replace(">           <", "><").Replace(">            <", "><").Replace(">             <", "><")
                 .Replace(">              <", "><").Replace(">               <", "><").Replace(">                <", "><").Replace(">                 <", "><").Replace(">                  <", "><").Replace(">                   <", "><")
                 .Replace(">                    <", "><").Replace(">                     <", "><");
 
-            qqq = qqq.Replace("T00:00:00</DataEmissao><Status>", "</DataEmissao><Status>").Replace("T00:00:00</Competencia>", "</Competencia>");
-            qqq = qqq.Replace("PedidoCancelamento", "Pedido").Replace("ConfirmacaoCancelamento", "Confirmacao");
-            Log.WriteLine("RESPOSTA\r\n" + qqq);
-            doc.LoadXml(qqq);
+            retorno = retorno.Replace("T00:00:00</DataEmissao><Status>", "</DataEmissao><Status>").Replace("T00:00:00</Competencia>", "</Competencia>");
+            retorno = retorno.Replace("PedidoCancelamento", "Pedido").Replace("ConfirmacaoCancelamento", "Confirmacao");
+            Log.WriteLine("RESPOSTA\r\n" + retorno);
+            doc.LoadXml(retorno);
 
             XmlNodeList numero = doc.GetElementsByTagName("Numero", "*");
             XmlNodeList cnpj = doc.GetElementsByTagName("Cnpj", "*");
@@ -495,7 +495,7 @@ namespace plugins
             }
             else
             {
-                resposta = qqq;
+                resposta = retorno;
             }
         }
 
