@@ -610,26 +610,26 @@ namespace plugins
 
 
             // Tomador
-            string ltl = "";
-            string ltln = "";
-            string ltln_N = "";
-            string lltl_B = "";
-            string lltl_UF = "";
-            string ltl_CEP = "";
+            string endereco = "";
+            string numero = "";
+            string complemento = "";
+            string bairro = "";
+            string uf = "";
+            string cep = "";
 
             if (tomador.Endereco != null)
             {
-                ltl = tomador.Endereco.Endereco;
+                endereco = tomador.Endereco.Endereco;
                 if (tomador.Endereco.Numero != null)
-                    ltln = tomador.Endereco.Numero;
+                    numero = tomador.Endereco.Numero;
                 if (tomador.Endereco.Complemento != null)
-                    ltln_N = tomador.Endereco.Complemento;
+                    complemento = tomador.Endereco.Complemento;
                 if (tomador.Endereco.Bairro != null)
-                    lltl_B = tomador.Endereco.Bairro;
+                    bairro = tomador.Endereco.Bairro;
                 if (tomador.Endereco.Uf != null)
-                    lltl_UF = tomador.Endereco.Uf;
+                    uf = tomador.Endereco.Uf;
                 if (tomador.Endereco.Cep != null)
-                    ltl_CEP = tomador.Endereco.Cep;
+                    cep = tomador.Endereco.Cep;
             }
 
             strRetorno = strRetorno +
@@ -646,20 +646,20 @@ namespace plugins
             "            </IdentificacaoTomador>\r" +
             "            <RazaoSocial>" + SecurityElement.Escape(tomador.RazaoSocial) + "</RazaoSocial>\r" +
             "            <Endereco>\r" +
-            "              <Endereco>" + SecurityElement.Escape(ltl) + "</Endereco>\r" +
-            "              <Numero>" + SecurityElement.Escape(ltln) + "</Numero>\r" +
-            "              <Complemento>" + SecurityElement.Escape(ltln_N) + "</Complemento>\r" +
-            "              <Bairro>" + SecurityElement.Escape(lltl_B) + "</Bairro>\r" +
+            "              <Endereco>" + SecurityElement.Escape(endereco) + "</Endereco>\r" +
+            "              <Numero>" + SecurityElement.Escape(numero) + "</Numero>\r" +
+            "              <Complemento>" + SecurityElement.Escape(complemento) + "</Complemento>\r" +
+            "              <Bairro>" + SecurityElement.Escape(bairro) + "</Bairro>\r" +
             "              <CodigoMunicipio>" + (tomador.Endereco != null ? tomador.Endereco.CodigoMunicipio.ToString() : "") + "</CodigoMunicipio>\r" +
-            "              <Uf>" + lltl_UF + "</Uf>\r";
+            "              <Uf>" + uf + "</Uf>\r";
 
-            string ltl_T = "";
-            string ltl_E = "";
+            string telefone = "";
+            string email = "";
 
             if (tomador.Contato != null)
             {
-                ltl_T = tomador.Contato.Telefone;
-                ltl_E = tomador.Contato.Email;
+                telefone = tomador.Contato.Telefone;
+                email = tomador.Contato.Email;
             }
 
             if (tomador.Endereco != null && tomador.Endereco.CodigoPais != (int)0)
@@ -673,11 +673,11 @@ namespace plugins
             }
 
             strRetorno = strRetorno +
-              "              <Cep>" + ltl_CEP + "</Cep>\r" +
+              "              <Cep>" + cep + "</Cep>\r" +
               "            </Endereco>\r" +
               "            <Contato>\r" +
-              "              <Telefone>" + ltl_T + "</Telefone>\r" +
-              "              <Email>" + SecurityElement.Escape(ltl_E) + "</Email>\r" +
+              "              <Telefone>" + telefone + "</Telefone>\r" +
+              "              <Email>" + SecurityElement.Escape(email) + "</Email>\r" +
               "            </Contato>\r" +
               "          </Tomador>\r";
 
