@@ -566,17 +566,17 @@ namespace plugins
                 "          <Servico>\r" +
                 "            <tcDadosServico>\r" +
                 "              <Valores>\r" +
-                "                <ValorServicos>" + substituiPontoPorVirgula(valores.ValorServicos.ToString()) + "</ValorServicos>\r" +
-                "                <ValorPis>" + substituiPontoPorVirgula(valores.ValorPis.ToString()) + "</ValorPis>\r" +
-                "                <ValorCofins>" + substituiPontoPorVirgula(valores.ValorCofins.ToString()) + "</ValorCofins>\r" +
-                "                <ValorInss>" + substituiPontoPorVirgula(valores.ValorInss.ToString()) + "</ValorInss>\r" +
-                "                <ValorIr>" + substituiPontoPorVirgula(valores.ValorIr.ToString()) + "</ValorIr>\r" +
-                "                <ValorCsll>" + substituiPontoPorVirgula(valores.ValorCsll.ToString()) + "</ValorCsll>\r" +
-                "                <OutrasRetencoes>" + substituiPontoPorVirgula(valores.OutrasRetencoes.ToString()) + "</OutrasRetencoes>\r" +
-                "                <ValorIss>" + substituiPontoPorVirgula(valores.ValorIss.ToString()) + "</ValorIss>\r" +
-                "                <Aliquota>" + substituiPontoPorVirgula(valores.Aliquota.ToString()) + "</Aliquota>\r" +
-                "                <DescontoIncondicionado>" + substituiPontoPorVirgula(valores.DescontoIncondicionado.ToString()) + "</DescontoIncondicionado>\r" +
-                "                <DescontoCondicionado>" + substituiPontoPorVirgula(valores.DescontoCondicionado.ToString()) + "</DescontoCondicionado>\r" +
+                "                <ValorServicos>" + substituiVirgulaPorPonto(valores.ValorServicos.ToString()) + "</ValorServicos>\r" +
+                "                <ValorPis>" + substituiVirgulaPorPonto(valores.ValorPis.ToString()) + "</ValorPis>\r" +
+                "                <ValorCofins>" + substituiVirgulaPorPonto(valores.ValorCofins.ToString()) + "</ValorCofins>\r" +
+                "                <ValorInss>" + substituiVirgulaPorPonto(valores.ValorInss.ToString()) + "</ValorInss>\r" +
+                "                <ValorIr>" + substituiVirgulaPorPonto(valores.ValorIr.ToString()) + "</ValorIr>\r" +
+                "                <ValorCsll>" + substituiVirgulaPorPonto(valores.ValorCsll.ToString()) + "</ValorCsll>\r" +
+                "                <OutrasRetencoes>" + substituiVirgulaPorPonto(valores.OutrasRetencoes.ToString()) + "</OutrasRetencoes>\r" +
+                "                <ValorIss>" + substituiVirgulaPorPonto(valores.ValorIss.ToString()) + "</ValorIss>\r" +
+                "                <Aliquota>" + substituiVirgulaPorPonto(valores.Aliquota.ToString()) + "</Aliquota>\r" +
+                "                <DescontoIncondicionado>" + substituiVirgulaPorPonto(valores.DescontoIncondicionado.ToString()) + "</DescontoIncondicionado>\r" +
+                "                <DescontoCondicionado>" + substituiVirgulaPorPonto(valores.DescontoCondicionado.ToString()) + "</DescontoCondicionado>\r" +
                 "              </Valores>\r" +
                 "              <IssRetido>" + servico.IssRetido + "</IssRetido>\r";
 
@@ -748,15 +748,15 @@ namespace plugins
             dest.Prestador.CpfCnpj.Item = orig.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.Item;
             dest.Prestador.InscricaoMunicipal = orig.ConsultarNfseFaixaEnvio.Prestador.InscricaoMunicipal;
             dest.Faixa = new nfse_tecnos.ConsultarNfseFaixaEnvioFaixa();
-            string nroCnpjCpfPresConsulta = "";
+            string nrNFSeConsultar = "";
 
             if (!FunGenericas.CarregaParamNumeroNotaPrefeitura(orig.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.Item))
-                nroCnpjCpfPresConsulta = FunGenericas.retornaNumeroNfse(orig.ConsultarNfseFaixaEnvio.Faixa.NumeroNfseInicial);
+                nrNFSeConsultar = FunGenericas.retornaNumeroNfse(orig.ConsultarNfseFaixaEnvio.Faixa.NumeroNfseInicial);
             else
-                nroCnpjCpfPresConsulta = orig.ConsultarNfseFaixaEnvio.Faixa.NumeroNfseInicial;
+                nrNFSeConsultar = orig.ConsultarNfseFaixaEnvio.Faixa.NumeroNfseInicial;
 
-            dest.Faixa.NumeroNfseInicial = nroCnpjCpfPresConsulta;
-            dest.Faixa.NumeroNfseFinal = nroCnpjCpfPresConsulta;
+            dest.Faixa.NumeroNfseInicial = nrNFSeConsultar;
+            dest.Faixa.NumeroNfseFinal = nrNFSeConsultar;
             dest.Pagina = orig.ConsultarNfseFaixaEnvio.Pagina;
 
             return dest;
@@ -809,15 +809,15 @@ namespace plugins
                 destCanc.NfseCancelamento = new tcCancelamentoNfse[1];
                 destCanc.NfseCancelamento[0] = new tcCancelamentoNfse();
                 destCanc.NfseCancelamento[0].versao = "2.00";
-                tcConfirmacaoCancelamento origConf = new tcConfirmacaoCancelamento();
+                tcConfirmacaoCancelamento destConf = new tcConfirmacaoCancelamento();
                 nfse_tecnos.tcCancelamentoNfse origNfse = origCanc.NfseCancelamento;
-                nfse_tecnos.tcConfirmacaoCancelamento origConc = origNfse.Confirmacao;
-                if (origConc.Pedido != null && origConc.Pedido.InfPedidoCancelamento != null)
+                nfse_tecnos.tcConfirmacaoCancelamento origConf = origNfse.Confirmacao;
+                if (origConf.Pedido != null && origConf.Pedido.InfPedidoCancelamento != null)
                 {
-                    origConf.Pedido = new tcPedidoCancelamento();
-                    origConf.Pedido.InfPedidoCancelamento = new tcInfPedidoCancelamento();
-                    tcInfPedidoCancelamento destInf = origConf.Pedido.InfPedidoCancelamento;
-                    nfse_tecnos.tcInfPedidoCancelamento origInf = origConc.Pedido.InfPedidoCancelamento;
+                    destConf.Pedido = new tcPedidoCancelamento();
+                    destConf.Pedido.InfPedidoCancelamento = new tcInfPedidoCancelamento();
+                    tcInfPedidoCancelamento destInf = destConf.Pedido.InfPedidoCancelamento;
+                    nfse_tecnos.tcInfPedidoCancelamento origInf = origConf.Pedido.InfPedidoCancelamento;
                     destInf.Id = origInf.Id;
                     destInf.CodigoCancelamento = origInf.CodigoCancelamento;
                     destInf.CodigoCancelamentoSpecified = true;
@@ -835,8 +835,8 @@ namespace plugins
                         destInf.IdentificacaoNfse.Numero = origInf.IdentificacaoNfse.Numero;
                     }
                 }
-                origConf.DataHora = origConc.DataHora;
-                destCanc.NfseCancelamento[0].Confirmacao = origConf;
+                destConf.DataHora = origConf.DataHora;
+                destCanc.NfseCancelamento[0].Confirmacao = destConf;
                 dest.Item = (object)destCanc;
             }
             return dest;
@@ -1042,7 +1042,7 @@ namespace plugins
             infDestDec.IncentivoFiscal = infOrigDec.IncentivoFiscal;
         }
 
-        public static string substituiPontoPorVirgula(string valor)
+        public static string substituiVirgulaPorPonto(string valor)
         {
             valor = valor.Replace(",", ".");
             return valor;
