@@ -92,8 +92,6 @@ namespace plugins
             XmlNodeList dataReceb = null;
             XmlNodeList mensagemRetorno = null;
 
-            XmlNodeList Codigo = null;
-            XmlNodeList Mensagem = null;
             try
             {
                 respostaXML.LoadXml(retorno);
@@ -102,8 +100,6 @@ namespace plugins
                 dataReceb = respostaXML.GetElementsByTagName("DataRecebimento", "*");
 
                 mensagemRetorno = respostaXML.GetElementsByTagName("MensagemRetorno", "*");
-                Codigo = respostaXML.GetElementsByTagName("Codigo", "*");
-                Mensagem = respostaXML.GetElementsByTagName("Mensagem", "*");
 
                 if (protocolo != null && protocolo.Count > 0)
                 {
@@ -168,8 +164,8 @@ namespace plugins
 
             Log.WriteLine("ENVIO convertido2\r\n" + xml);
 
-            proxy_hom_conloterps.ConsultaLoteRPS enviarHom = new global::plugins.proxy_hom_conloterps.ConsultaLoteRPS();
-            proxy_prod_conloterps.ConsultaLoteRPS enviarProd = new global::plugins.proxy_prod_conloterps.ConsultaLoteRPS();
+            proxy_hom_conloterps.ConsultaLoteRPS enviarHom = new proxy_hom_conloterps.ConsultaLoteRPS();
+            proxy_prod_conloterps.ConsultaLoteRPS enviarProd = new proxy_prod_conloterps.ConsultaLoteRPS();
 
             enviarProd.Url = url + ":9097/ConsultaLoteRPS.asmx";
             enviarHom.Url = url + ":9097/ConsultaLoteRPS.asmx";
@@ -513,14 +509,12 @@ namespace plugins
         {
             string strRetorno = "";
             tcInfDeclaracaoPrestacaoServico infDeclaracaoPrestacaoServico = orig.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico;
-            tcInfRps infRps = infDeclaracaoPrestacaoServico.Rps;
             tcDadosServico servico = infDeclaracaoPrestacaoServico.Servico;
             tcValoresDeclaracaoServico valores = servico.Valores;
 
             tcDadosTomador tomador = infDeclaracaoPrestacaoServico.Tomador;
 
-            string Id = "";
-            Id = "1" +
+            string Id = "1" +
                 System.DateTime.Now.ToString("yyyy") +
                 orig.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item.PadLeft(14, '0') +
                 orig.EnviarLoteRpsEnvio.LoteRps.NumeroLote.PadLeft(16, '0');
@@ -662,7 +656,7 @@ namespace plugins
                 email = tomador.Contato.Email;
             }
 
-            if (tomador.Endereco != null && tomador.Endereco.CodigoPais != (int)0)
+            if (tomador.Endereco != null && tomador.Endereco.CodigoPais != 0)
             {
                 strRetorno = strRetorno +
                     "              <CodigoPais>" + tomador.Endereco.CodigoPais.ToString() + "</CodigoPais>\r";
@@ -681,9 +675,7 @@ namespace plugins
               "            </Contato>\r" +
               "          </Tomador>\r";
 
-            string localPrestacao = "";
-
-            localPrestacao = servico.ExigibilidadeISS.ToString();
+            string localPrestacao = servico.ExigibilidadeISS.ToString();
 
             if (infDeclaracaoPrestacaoServico.RegimeEspecialTributacaoSpecified)
             {
@@ -837,7 +829,7 @@ namespace plugins
                 }
                 destConf.DataHora = origConf.DataHora;
                 destCanc.NfseCancelamento[0].Confirmacao = destConf;
-                dest.Item = (object)destCanc;
+                dest.Item = destCanc;
             }
             return dest;
         }
